@@ -99,7 +99,7 @@ namespace Stats
             }
 
             // D, C, B, A ranks (1-4) - convert index to letter
-            return ((char)('D' + (rank - 1))).ToString();
+            return ((char)('D' - (rank - 1))).ToString();
         }
 
         private void OnEnable()

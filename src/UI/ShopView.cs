@@ -20,6 +20,7 @@ namespace UI
         [SerializeField] private Transform shopItemContainer;
         [SerializeField] private GameObject shopItemPrefab;
         [SerializeField] private Button closeButton;
+        [SerializeField] private Button openButton;
         
         [Header("Animation")]
         [SerializeField] private float panelFadeDuration = 0.3f;
@@ -32,6 +33,11 @@ namespace UI
             if (closeButton != null)
             {
                 closeButton.onClick.AddListener(HideShop);
+            }
+
+            if (openButton != null)
+            {
+                openButton.onClick.AddListener(() => ShowShopAsync().Forget());
             }
             
             if (ShopManager.HasInstance)

@@ -1,0 +1,79 @@
+// Stand-in for the engine's observable values and lists (UnityEngine.Rendering).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    /// <summary>
+    /// Tells onValueChanged at every set, repeats included.
+    /// </summary>
+    public class Observable<T>
+    {
+        private T _value;
+
+        public Observable(T value)
+        {
+            _value = value;
+        }
+
+        public event Action<T> onValueChanged;
+
+        public T value
+        {
+            get => _value;
+            set
+            {
+                _value = value;
+                onValueChanged?.Invoke(value);
+            }
+        }
+    }
+
+    public sealed class ListChangedEventArgs<T> : EventArgs
+    {
+        public readonly int index;
+        public readonly T item;
+
+        public ListChangedEventArgs(int index, T item)
+        {
+            this.index = index;
+            this.item = item;
+        }
+    }
+
+    public delegate void ListChangedEventHandler<T>(ObservableList<T> sender, ListChangedEventArgs<T> e);
+
+    public class ObservableList<T> : IEnumerable<T>
+    {
+        private readonly List<T> _items = new List<T>();
+
+        public event ListChangedEventHandler<T> ItemAdded;
+        public event ListChangedEventHandler<T> ItemRemoved;
+
+        public int Count => _items.Count;
+
+        public void Add(T item)
+        {
+            _items.Add(item);
+            ItemAdded?.Invoke(this, new ListChangedEventArgs<T>(_items.Count - 1, item));
+        }
+
+        public bool Remove(T item)
+        {
+            var index = _items.IndexOf(item);
+            if (index < 0)
+            {
+                return false;
+            }
+            _items.RemoveAt(index);
+            ItemRemoved?.Invoke(this, new ListChangedEventArgs<T>(index, item));
+            return true;
+        }
+
+        public bool Contains(T item) => _items.Contains(item);
+
+        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
