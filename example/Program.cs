@@ -100,6 +100,8 @@ namespace Example
                 var kind = button == null ? "" : button.interactable ? "button " : "button (disabled) ";
                 var look = graphic is TextMeshProUGUI text ? $"\"{text.text.Replace("\n", " / ")}\"" : "sprite " + ((Image)graphic).sprite?.name;
                 var tint = graphic.color == Color.white ? "" : graphic.color == Color.red ? " red" : graphic.color == Color.green ? " green" : "";
+                tint += t.rotation.z == 0f ? "" : string.Format(CultureInfo.InvariantCulture, " rotated {0:F0}", t.rotation.z);
+                tint += t.localScale.x == 1f && t.localScale.y == 1f ? "" : string.Format(CultureInfo.InvariantCulture, " scaled {0:F2},{1:F2}", t.localScale.x, t.localScale.y);
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}{1} {2}{3} at {4:F0},{5:F0} size {6:F0}x{7:F0} alpha {8:F2}",
                     kind, t.name, look, tint, t.position.x, t.position.y, graphic.rectTransform.sizeDelta.x, graphic.rectTransform.sizeDelta.y, alpha));
             }
