@@ -67,7 +67,6 @@ namespace UnityEngine
         public float z;
 
         public static Quaternion identity => new Quaternion();
-        public Vector3 eulerAngles => new Vector3(0f, 0f, z);
     }
 
     [Serializable]
