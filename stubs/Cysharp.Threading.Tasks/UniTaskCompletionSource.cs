@@ -13,8 +13,6 @@ namespace Cysharp.Threading.Tasks
 
         // Runs the awaiting code on at once, inside this call; false if already completed.
         public bool TrySetResult() => _core.TrySetResult();
-
-        internal bool TrySetException(Exception exception) => _core.TrySetException(exception);
     }
 
     public static class UniTaskExtensions
@@ -25,22 +23,12 @@ namespace Cysharp.Threading.Tasks
 
         internal static void Link(Task task, UniTaskCompletionSource source) => Linked.AddOrUpdate(task, source);
 
+        // Every Task the game awaits comes from DOTween's AsyncWaitForCompletion, linked to a source here.
         public static UniTask AsUniTask(this Task task)
         {
+            if (Linked.TryGetValue(task, out var linked)) return linked.Task;
             if (task.IsCompletedSuccessfully) return UniTask.CompletedTask;
-            if (!task.IsCompleted && Linked.TryGetValue(task, out var linked)) return linked.Task;
-            var source = new UniTaskCompletionSource();
-            if (task.IsCompleted) Complete(source, task);
-            else task.ConfigureAwait(false).GetAwaiter().OnCompleted(() => Complete(source, task));
-            return source.Task;
-        }
-
-        // Only for foreign tasks: their continuation may run on another thread.
-        private static void Complete(UniTaskCompletionSource source, Task task)
-        {
-            if (task.IsFaulted) source.TrySetException(task.Exception.InnerException ?? task.Exception);
-            else if (task.IsCanceled) source.TrySetException(new TaskCanceledException(task));
-            else source.TrySetResult();
+            throw new NotSupportedException("Only the tasks of DOTween's AsyncWaitForCompletion can be awaited.");
         }
     }
 }
