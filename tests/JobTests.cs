@@ -101,7 +101,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheTransformToolMovesFlipsAndTakesAnAttachmentOffTheMask()
+        public void TheTransformToolMovesRotatesFlipsAndTakesAnAttachmentOffTheMask()
         {
             using var game = new Game();
             game.StartRound();
@@ -119,6 +119,10 @@ namespace Tests
 
             game.Drag(Handle("HandleMoveX").position, new Vector2(1050f, 600f));
             Assert.Equal(new Vector3(40f, 0f, 0f).ToString(), feather.transform.localPosition.ToString());
+            Vector2 centre = Handle("HandleRotate").parent.position;
+            var arm = (Vector2)Handle("HandleRotate").position - centre;
+            game.Drag(centre + arm, centre + new Vector2(-arm.y, arm.x));
+            Assert.Equal(90f, feather.transform.localRotation.z, 3);
             game.Click(Handle("HandleFlipX"));
             Assert.Equal(-1f, feather.transform.localScale.x);
             game.Move(Handle("HandleScale").position);
