@@ -43,27 +43,17 @@ namespace Tests
 
         public void Click(Component target) => Click(target.transform.position);
 
-        public void Click(Vector2 point)
-        {
-            EventSystem.current.Click(point);
-            Engine.Frame();
-        }
+        public void Click(Vector2 point) => Send(EventSystem.current.Click, point);
+        public void Press(Vector2 point) => Send(EventSystem.current.Press, point);
+        public void Move(Vector2 point) => Send(EventSystem.current.Move, point);
+        public void Release(Vector2 point) => Send(EventSystem.current.Release, point);
 
-        public void Press(Vector2 point)
+        /// <summary>
+        /// A pointer event, then the frame that follows it.
+        /// </summary>
+        private static void Send(Action<Vector2> pointer, Vector2 point)
         {
-            EventSystem.current.Press(point);
-            Engine.Frame();
-        }
-
-        public void Move(Vector2 point)
-        {
-            EventSystem.current.Move(point);
-            Engine.Frame();
-        }
-
-        public void Release(Vector2 point)
-        {
-            EventSystem.current.Release(point);
+            pointer(point);
             Engine.Frame();
         }
 
