@@ -9,7 +9,6 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Linear,
         InQuad,
         OutQuad,
         InOutQuad,
@@ -22,16 +21,12 @@ namespace DG.Tweening
 
     public enum PathType
     {
-        Linear,
         CatmullRom
     }
 
     public enum PathMode
     {
-        Ignore,
-        Full3D,
-        TopDown2D,
-        Sidescroller2D
+        Full3D
     }
 
     public static class DOTween
@@ -48,7 +43,6 @@ namespace DG.Tweening
 
         public static int Kill(object target)
         {
-            if (target == null) return 0;
             var count = 0;
             foreach (var tween in Live.ToArray())
             {
@@ -92,8 +86,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear:
-                    return p;
                 case Ease.InQuad:
                     return p * p;
                 case Ease.InOutQuad:

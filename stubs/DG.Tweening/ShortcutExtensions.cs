@@ -81,15 +81,13 @@ namespace DG.Tweening
                     offset = new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), 0f);
                 }
                 var size = strength * (1f - e);
-                var position = from + offset * size;
-                if (snapping && e < 1f) position = new Vector3((float)Math.Round(position.x), (float)Math.Round(position.y), position.z);
-                target.localPosition = position;
+                target.localPosition = from + offset * size;
             });
         }
 
         // Follows the path from the position at the tween's start through each waypoint; time is spread
         // by segment length (repeated points are dropped, so a zero-length segment takes no time).
-        public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10)
+        public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType, PathMode pathMode = PathMode.Full3D, int resolution = 10)
         {
             Vector3[] points = null;
             float[] reach = null;
@@ -108,8 +106,7 @@ namespace DG.Tweening
                     var length = 0f;
                     for (var k = 1; k <= steps; k++)
                     {
-                        length += Distance(PathPoint(points, pathType, i - 1, (k - 1f) / steps),
-                            PathPoint(points, pathType, i - 1, (float)k / steps));
+                        length += Distance(PathPoint(points, i - 1, (k - 1f) / steps), PathPoint(points, i - 1, (float)k / steps));
                     }
                     reach[i] = reach[i - 1] + length;
                 }
@@ -125,7 +122,7 @@ namespace DG.Tweening
                 var segment = 1;
                 while (segment < reach.Length - 1 && distance > reach[segment]) segment++;
                 var t = (distance - reach[segment - 1]) / (reach[segment] - reach[segment - 1]);
-                target.position = PathPoint(points, pathType, segment - 1, t);
+                target.position = PathPoint(points, segment - 1, t);
             });
         }
 
@@ -148,12 +145,11 @@ namespace DG.Tweening
             return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
         }
 
-        // Point t (0..1) along segment i, between points[i] and points[i + 1].
-        private static Vector3 PathPoint(Vector3[] points, PathType pathType, int i, float t)
+        // Point t (0..1) along segment i, between points[i] and points[i + 1], on a Catmull-Rom curve.
+        private static Vector3 PathPoint(Vector3[] points, int i, float t)
         {
             var p1 = points[i];
             var p2 = points[i + 1];
-            if (pathType == PathType.Linear) return Lerp(p1, p2, t);
             var p0 = i > 0 ? points[i - 1] : p1;
             var p3 = i + 2 < points.Length ? points[i + 2] : p2;
             var t2 = t * t;

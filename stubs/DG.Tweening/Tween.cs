@@ -55,7 +55,7 @@ namespace DG.Tweening
 
         internal virtual void KillChildren() { }
 
-        internal virtual int KillTarget(object target)
+        internal int KillTarget(object target)
         {
             if (!Alive || Target != target) return 0;
             Kill();
@@ -92,7 +92,7 @@ namespace DG.Tweening
         internal Tweener(object target, float duration, Action begin, Action<float> apply)
         {
             Target = target;
-            Duration = Math.Max(0f, duration);
+            Duration = duration;
             _begin = begin;
             _apply = apply;
         }
@@ -154,16 +154,6 @@ namespace DG.Tweening
             {
                 child.Kill();
             }
-        }
-
-        internal override int KillTarget(object target)
-        {
-            var count = base.KillTarget(target);
-            foreach (var child in _children.ToArray())
-            {
-                count += child.KillTarget(target);
-            }
-            return count;
         }
     }
 

@@ -308,10 +308,6 @@ namespace UnityEngine
             {
                 return true;
             }
-            if (type.IsArray)
-            {
-                return IsSerializable(type.GetElementType());
-            }
             if (type.IsGenericType)
             {
                 return type.GetGenericTypeDefinition() == typeof(List<>) && IsSerializable(type.GetGenericArguments()[0]);
@@ -329,13 +325,6 @@ namespace UnityEngine
                     return map.TryGetValue(obj, out var mapped) ? mapped : obj;
                 case string:
                     return value;
-                case Array array:
-                    var arrayCopy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
-                    for (var i = 0; i < array.Length; i++)
-                    {
-                        arrayCopy.SetValue(CopyValue(array.GetValue(i), map), i);
-                    }
-                    return arrayCopy;
                 case IList list:
                     var listCopy = (IList)Activator.CreateInstance(list.GetType());
                     foreach (var item in list)

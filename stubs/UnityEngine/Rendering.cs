@@ -32,12 +32,10 @@ namespace UnityEngine.Rendering
 
     public sealed class ListChangedEventArgs<T> : EventArgs
     {
-        public readonly int index;
         public readonly T item;
 
-        public ListChangedEventArgs(int index, T item)
+        public ListChangedEventArgs(T item)
         {
-            this.index = index;
             this.item = item;
         }
     }
@@ -51,23 +49,19 @@ namespace UnityEngine.Rendering
         public event ListChangedEventHandler<T> ItemAdded;
         public event ListChangedEventHandler<T> ItemRemoved;
 
-        public int Count => _items.Count;
-
         public void Add(T item)
         {
             _items.Add(item);
-            ItemAdded?.Invoke(this, new ListChangedEventArgs<T>(_items.Count - 1, item));
+            ItemAdded?.Invoke(this, new ListChangedEventArgs<T>(item));
         }
 
         public bool Remove(T item)
         {
-            var index = _items.IndexOf(item);
-            if (index < 0)
+            if (!_items.Remove(item))
             {
                 return false;
             }
-            _items.RemoveAt(index);
-            ItemRemoved?.Invoke(this, new ListChangedEventArgs<T>(index, item));
+            ItemRemoved?.Invoke(this, new ListChangedEventArgs<T>(item));
             return true;
         }
 

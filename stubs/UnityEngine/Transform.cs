@@ -15,11 +15,7 @@ namespace UnityEngine
         internal Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value, true);
-        }
+        public Transform parent => _parent;
 
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -120,8 +116,7 @@ namespace UnityEngine
     {
         public enum Axis
         {
-            Horizontal,
-            Vertical
+            Horizontal
         }
 
         public Vector2 sizeDelta = new Vector2(100f, 100f);
@@ -148,14 +143,7 @@ namespace UnityEngine
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            if (axis == Axis.Horizontal)
-            {
-                sizeDelta.x = size;
-            }
-            else
-            {
-                sizeDelta.y = size;
-            }
+            sizeDelta.x = size;
         }
     }
 
