@@ -30,6 +30,12 @@ namespace Tests
 
             game.Scene.NewGameButton.onClick.Invoke();
             Assert.True(game.Logged("NewGame already in progress", LogType.Warning));
+
+            // A new game while the first customer still walks in runs one loop, not two.
+            GameManager.Instance.ResetGameRunningFlag();
+            game.Scene.NewGameButton.onClick.Invoke();
+            game.Wait(3f);
+            Assert.Equal(1, game.Log.Count(line => line.Text.Contains("Waiting for continue button")));
         }
 
         [Fact]
@@ -175,6 +181,14 @@ namespace Tests
             Assert.NotSame(first, next.scriptableCustomer);
             Assert.Equal(10 + 5 * GameManager.Instance.PlayerStars.value.TotalStars, GameManager.Instance.GetCurrentDifficulty());
             Assert.Equal(2, game.Log.Count(line => line.Text.StartsWith("Generated requirements")));
+
+            // A customer shown while the last one still fades out stays, fully visible.
+            game.Scene.CustomerView.HideCustomer();
+            game.Wait(0.1f);
+            game.Scene.CustomerView.ShowCustomer(next.scriptableCustomer, next.requirements);
+            game.Wait(0.6f);
+            Assert.NotNull(game.Scene.CustomerView.GetCustomerObject());
+            Assert.Equal(1f, game.Scene.CustomerView.GetComponent<CanvasGroup>().alpha);
         }
 
         [Fact]
@@ -197,6 +211,11 @@ namespace Tests
             Assert.False(rows.GetChild(0).Find("PurchaseButton").GetComponent<Button>().interactable);
             Assert.False(rows.GetChild(1).Find("PurchaseButton").GetComponent<Button>().interactable);
 
+            game.Click(game.Scene.CloseButton);
+            game.Wait(0.1f);
+            game.Click(game.Scene.ShopButton);
+            game.Wait(0.5f);
+            Assert.True(game.Scene.ShopPanel.activeSelf);
             game.Click(game.Scene.CloseButton);
             game.Wait(0.5f);
             Assert.False(game.Scene.ShopPanel.activeSelf);

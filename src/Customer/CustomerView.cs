@@ -41,8 +41,10 @@ namespace Customer
                 // Animate fade in
                 if (canvasGroup != null)
                 {
-                    // The alpha is reset before fading, so a new customer always fades in from
-                    // invisible, even if an earlier fade-out left it at 0.
+                    // A running fade-out is killed first, so its completion cannot destroy this
+                    // customer. The alpha is reset before fading, so a new customer always fades in
+                    // from invisible, even if an earlier fade-out left it at 0.
+                    DOTween.Kill(canvasGroup);
                     canvasGroup.alpha = 0f;
                     canvasGroup.DOFade(1f, fadeInDuration).SetEase(Ease.OutQuad);
                 }
@@ -60,9 +62,8 @@ namespace Customer
         {
             if (canvasGroup != null)
             {
-                // The instance is destroyed only after the fade completes. A ShowCustomer call
-                // during the fade replaces _currentCustomer, and this callback then destroys the
-                // new customer instead.
+                // The instance is destroyed only after the fade completes; a ShowCustomer call
+                // during the fade kills it.
                 canvasGroup.DOFade(0f, fadeOutDuration)
                     .SetEase(Ease.InQuad)
                     .OnComplete(() =>

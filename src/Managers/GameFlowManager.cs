@@ -1,3 +1,4 @@
+using System.Threading;
 using Attachments;
 using Cysharp.Threading.Tasks;
 using Customer;
@@ -38,6 +39,7 @@ namespace Managers
         private UniTaskCompletionSource _continueButtonPressed;
         private UniTaskCompletionSource _submitButtonPressed;
         private bool _isGameLoopRunning = false;
+        private CancellationTokenSource _gameLoopCancellation;
 
         protected override void Awake()
         {
@@ -109,14 +111,16 @@ namespace Managers
                 return;
             }
             _isGameLoopRunning = true;
-            // Forget starts the loop without awaiting it. The loop never returns, so
-            // _isGameLoopRunning only becomes false through ResetGameLoopFlag.
-            GameLoopAsync().Forget();
+            // Forget starts the loop without awaiting it. The loop never returns on its own, so
+            // _isGameLoopRunning only becomes false through ResetGameLoopFlag, which also cancels it.
+            _gameLoopCancellation = new CancellationTokenSource();
+            GameLoopAsync(_gameLoopCancellation.Token).Forget();
         }
 
         public void ResetGameLoopFlag()
         {
             _isGameLoopRunning = false;
+            _gameLoopCancellation?.Cancel();
         }
 
         /// <summary>
@@ -124,29 +128,29 @@ namespace Managers
         /// repeats. Each phase assumes the one before it has finished, for example evaluation reads
         /// the mask that mask making created.
         /// </summary>
-        private async UniTaskVoid GameLoopAsync()
+        private async UniTaskVoid GameLoopAsync(CancellationToken cancellationToken)
         {
             // Initial delay for menu transition
-            await UniTask.Delay((int)(mainMenuTextTransitionDuration * 1000));
+            await UniTask.Delay((int)(mainMenuTextTransitionDuration * 1000)).AttachExternalCancellation(cancellationToken);
             
             // Main game loop
             while (true)
             {
                 // CUSTOMER PHASE
-                await RunCustomerPhaseAsync();
+                await RunCustomerPhaseAsync(cancellationToken);
                 
                 // MASK MAKING PHASE
-                await RunMaskMakingPhaseAsync();
+                await RunMaskMakingPhaseAsync(cancellationToken);
                 
                 // EVALUATION PHASE
-                await RunEvaluationPhaseAsync();
+                await RunEvaluationPhaseAsync(cancellationToken);
                 
                 // CLEANUP PHASE
-                await RunCleanupPhaseAsync();
+                await RunCleanupPhaseAsync(cancellationToken);
             }
         }
 
-        private async UniTask RunCustomerPhaseAsync()
+        private async UniTask RunCustomerPhaseAsync(CancellationToken cancellationToken)
         {
             Debug.Log("[GameFlow] Starting Customer Phase");
             
@@ -169,25 +173,25 @@ namespace Managers
             customerView.HideDialogue();
             
             // Animate customer approach from left
-            await AnimateCustomerApproachAsync();
+            await AnimateCustomerApproachAsync().AttachExternalCancellation(cancellationToken);
             
             // Show dialogue
             customerView.ShowDialogue();
             
             // Show stats UI
-            await UniTask.Delay(300);
+            await UniTask.Delay(300).AttachExternalCancellation(cancellationToken);
             if (statsViewComponent != null)
             {
-                await statsViewComponent.ShowStatsAsync();
+                await statsViewComponent.ShowStatsAsync().AttachExternalCancellation(cancellationToken);
             }
             
             // Wait for continue button
-            await WaitForContinueButtonAsync();
+            await WaitForContinueButtonAsync().AttachExternalCancellation(cancellationToken);
             
             Debug.Log("[GameFlow] Customer Phase Complete");
         }
 
-        private async UniTask RunMaskMakingPhaseAsync()
+        private async UniTask RunMaskMakingPhaseAsync(CancellationToken cancellationToken)
         {
             Debug.Log("[GameFlow] Starting Mask Making Phase");
             
@@ -201,15 +205,15 @@ namespace Managers
             GameManager.Instance.SetGameState(GameState.MaskMaking);
             
             // Animate stats view to mask making position
-            await AnimateStatsViewToMaskMakingAsync();
+            await AnimateStatsViewToMaskMakingAsync().AttachExternalCancellation(cancellationToken);
             
             // Wait for submit button
-            await WaitForSubmitButtonAsync();
+            await WaitForSubmitButtonAsync().AttachExternalCancellation(cancellationToken);
             
             Debug.Log("[GameFlow] Mask Making Phase Complete");
         }
 
-        private async UniTask RunEvaluationPhaseAsync()
+        private async UniTask RunEvaluationPhaseAsync(CancellationToken cancellationToken)
         {
             Debug.Log("[GameFlow] Starting Evaluation Phase");
             
@@ -217,7 +221,7 @@ namespace Managers
             GameManager.Instance.SetGameState(GameState.Customer);
             
             // Animate stats view back to customer position
-            await AnimateStatsViewToCustomerPositionAsync();
+            await AnimateStatsViewToCustomerPositionAsync().AttachExternalCancellation(cancellationToken);
             
             // Get current mask
             var mask = AttachmentManager.Instance.CurrentMask.value;
@@ -235,16 +239,16 @@ namespace Managers
             customerView.ShowReaction(isSatisfied);
             
             // Small delay before star flying animation
-            await UniTask.Delay((int)(delayBeforeStarFlying * 1000));
+            await UniTask.Delay((int)(delayBeforeStarFlying * 1000)).AttachExternalCancellation(cancellationToken);
             
             // Transition star counter to the number of stars achieved
             if (statsViewComponent != null)
             {
-                await statsViewComponent.TransitionToStarsAsync(stars);
+                await statsViewComponent.TransitionToStarsAsync(stars).AttachExternalCancellation(cancellationToken);
             }
             
             // Small delay before stars fly
-            await UniTask.Delay(500);
+            await UniTask.Delay(500).AttachExternalCancellation(cancellationToken);
             
             // Process stars with flying animation
             if (stars > 0)
@@ -269,7 +273,7 @@ namespace Managers
                         Debug.Log("[GameFlow] Starting star flying animation");
                         
                         // Animate stars flying from those positions to the counter
-                        await starFlyingAnimation.AnimateStarsFlyingAsync(starPositions);
+                        await starFlyingAnimation.AnimateStarsFlyingAsync(starPositions).AttachExternalCancellation(cancellationToken);
                         
                         Debug.Log("[GameFlow] Star flying animation complete");
                     }
@@ -307,12 +311,12 @@ namespace Managers
             }
             
             // Wait for continue button
-            await WaitForContinueButtonAsync();
+            await WaitForContinueButtonAsync().AttachExternalCancellation(cancellationToken);
             
             Debug.Log("[GameFlow] Evaluation Phase Complete");
         }
 
-        private async UniTask RunCleanupPhaseAsync()
+        private async UniTask RunCleanupPhaseAsync(CancellationToken cancellationToken)
         {
             Debug.Log("[GameFlow] Starting Cleanup Phase");
             
@@ -320,7 +324,7 @@ namespace Managers
             customerView.HideDialogue();
             
             // Animate customer leaving
-            await AnimateCustomerLeaveAsync();
+            await AnimateCustomerLeaveAsync().AttachExternalCancellation(cancellationToken);
             
             // Hide customer
             customerView.HideCustomer();
@@ -335,7 +339,7 @@ namespace Managers
             GameManager.Instance.CurrentCustomer.value = null;
             
             // This pause separates the customer leaving from the next customer's approach.
-            await UniTask.Delay(1000);
+            await UniTask.Delay(1000).AttachExternalCancellation(cancellationToken);
             
             Debug.Log("[GameFlow] Cleanup Phase Complete - Starting next round");
         }

@@ -74,8 +74,10 @@ namespace UI
             
             if (panelCanvasGroup != null)
             {
+                // A running hide fade is killed, so its completion cannot deactivate the panel.
                 // Alpha is reset to zero first so the fade always starts from invisible, even if a
                 // hide fade was cut short.
+                DOTween.Kill(panelCanvasGroup);
                 panelCanvasGroup.alpha = 0;
                 await panelCanvasGroup.DOFade(1, panelFadeDuration)
                     .SetEase(Ease.OutQuad)

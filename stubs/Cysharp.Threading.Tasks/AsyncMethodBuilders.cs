@@ -57,8 +57,12 @@ namespace Cysharp.Threading.Tasks
 
         public void SetResult() { }
 
-        // Nobody awaits a UniTaskVoid, so an exception that ends one is logged, never lost or rethrown.
-        public void SetException(Exception exception) => Debug.LogException(exception);
+        // Nobody awaits a UniTaskVoid, so an exception that ends one is logged, never lost or rethrown;
+        // a cancellation only ends it.
+        public void SetException(Exception exception)
+        {
+            if (!(exception is OperationCanceledException)) Debug.LogException(exception);
+        }
 
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine

@@ -1,6 +1,7 @@
-// Stand-in for UniTask (Cysharp.Threading.Tasks): UniTaskCompletionSource and Task.AsUniTask.
+// Stand-in for UniTask (Cysharp.Threading.Tasks): UniTaskCompletionSource, Task.AsUniTask and AttachExternalCancellation.
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Cysharp.Threading.Tasks
@@ -29,6 +30,28 @@ namespace Cysharp.Threading.Tasks
             if (Linked.TryGetValue(task, out var linked)) return linked.Task;
             if (task.IsCompletedSuccessfully) return UniTask.CompletedTask;
             throw new NotSupportedException("Only the tasks of DOTween's AsyncWaitForCompletion can be awaited.");
+        }
+
+        // Ends as the task ends, or with an OperationCanceledException as soon as the token is cancelled.
+        public static UniTask AttachExternalCancellation(this UniTask task, CancellationToken cancellationToken)
+        {
+            var core = new UniTaskCore();
+            var registration = cancellationToken.Register(() => core.TrySetException(new OperationCanceledException(cancellationToken)));
+            var awaiter = task.GetAwaiter();
+            awaiter.OnCompleted(() =>
+            {
+                registration.Dispose();
+                try
+                {
+                    awaiter.GetResult();
+                    core.TrySetResult();
+                }
+                catch (Exception e)
+                {
+                    core.TrySetException(e);
+                }
+            });
+            return new UniTask(core);
         }
     }
 }
