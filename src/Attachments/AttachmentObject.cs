@@ -24,21 +24,21 @@ namespace Attachments
         /// <summary>
         /// true if this object is the currently selected attachment
         /// </summary>
-        public bool isSelected => Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.value == this;
+        public bool isSelected => AttachmentManager.Instance.CurrentlySelectedAttachment.value == this;
 
         private void OnEnable()
         {
             // Subscribes in OnEnable and unsubscribes in OnDisable, so a disabled attachment never
             // reacts to selection changes.
-            Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.onValueChanged += AttachmentSelectionChanged;
+            AttachmentManager.Instance.CurrentlySelectedAttachment.onValueChanged += AttachmentSelectionChanged;
         }
 
         private void OnDisable()
         {
             // Checks HasInstance because the manager can already be gone while the scene unloads.
-            if (Singleton<AttachmentManager>.HasInstance)
+            if (AttachmentManager.HasInstance)
             {
-                Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.onValueChanged -= AttachmentSelectionChanged;
+                AttachmentManager.Instance.CurrentlySelectedAttachment.onValueChanged -= AttachmentSelectionChanged;
             }
         }
 
@@ -134,7 +134,7 @@ namespace Attachments
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.value = this;
+            AttachmentManager.Instance.CurrentlySelectedAttachment.value = this;
 
             // Move the transform tool to the clicked point.
             if (transformTool != null)

@@ -44,7 +44,7 @@ namespace Attachments
             SetDraggedObjectPosition(eventData);
             
             //Set it as the currently selected attachment
-            Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.value = currentDraggedObject;
+            AttachmentManager.Instance.CurrentlySelectedAttachment.value = currentDraggedObject;
 
             // Get the image component for color feedback
             if (currentDraggedObject != null)
@@ -105,7 +105,7 @@ namespace Attachments
                 {
                     Debug.Log($"{currentDraggedObject.gameObject.name} was placed on mask!");
                     //Add the attachment to the mask's equipped attachments
-                    Mask.MaskObject mask = Singleton<AttachmentManager>.Instance.CurrentMask.value;
+                    Mask.MaskObject mask = AttachmentManager.Instance.CurrentMask.value;
                     if (mask != null)
                     {
                         //Add the attachment to the mask's equipped attachments

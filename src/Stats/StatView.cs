@@ -104,10 +104,10 @@ namespace Stats
 
         private void OnEnable()
         {
-            if (Singleton<AttachmentManager>.HasInstance)
+            if (AttachmentManager.HasInstance)
             {
-                Singleton<AttachmentManager>.Instance.OnMaskDataChanged += OnMaskAttachmentsChanged;
-                Singleton<AttachmentManager>.Instance.OnCustomerRequirementsChanged += OnCustomerRequirementsChanged;
+                AttachmentManager.Instance.OnMaskDataChanged += OnMaskAttachmentsChanged;
+                AttachmentManager.Instance.OnCustomerRequirementsChanged += OnCustomerRequirementsChanged;
 
                 UpdateStatViews();
             }
@@ -115,10 +115,10 @@ namespace Stats
 
         private void OnDisable()
         {
-            if (Singleton<AttachmentManager>.HasInstance)
+            if (AttachmentManager.HasInstance)
             {
-                Singleton<AttachmentManager>.Instance.OnMaskDataChanged -= OnMaskAttachmentsChanged;
-                Singleton<AttachmentManager>.Instance.OnCustomerRequirementsChanged -= OnCustomerRequirementsChanged;
+                AttachmentManager.Instance.OnMaskDataChanged -= OnMaskAttachmentsChanged;
+                AttachmentManager.Instance.OnCustomerRequirementsChanged -= OnCustomerRequirementsChanged;
             }
         }
 
@@ -134,14 +134,14 @@ namespace Stats
 
         private void UpdateStatViews()
         {
-            if (!Singleton<AttachmentManager>.HasInstance)
+            if (!AttachmentManager.HasInstance)
             {
                 Debug.LogWarning("AttachmentManager not available yet in UpdateStatViews");
                 return;
             }
 
-            neededStats = Singleton<AttachmentManager>.Instance.currentlyNeededStats;
-            MaskObject mask = Singleton<AttachmentManager>.Instance.CurrentMask.value;
+            neededStats = AttachmentManager.Instance.currentlyNeededStats;
+            MaskObject mask = AttachmentManager.Instance.CurrentMask.value;
 
             // All-zero requirements mean no customer is active, so the panel hides instead of
             // grading.

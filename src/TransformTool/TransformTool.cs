@@ -48,21 +48,21 @@ namespace TransformTool
 
         private void OnEnable()
         {
-            if (Singleton<AttachmentManager>.HasInstance)
+            if (AttachmentManager.HasInstance)
             {
                 // Subscribed in OnEnable and removed in OnDisable so a hidden tool still gets the
                 // event that reactivates it only while enabled; the pairing must stay symmetric to
                 // avoid duplicate handlers.
-                Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.onValueChanged += OnAttachmentSelectionChanged;
+                AttachmentManager.Instance.CurrentlySelectedAttachment.onValueChanged += OnAttachmentSelectionChanged;
                 UpdateVisibility();
             }
         }
 
         private void OnDisable()
         {
-            if (Singleton<AttachmentManager>.HasInstance)
+            if (AttachmentManager.HasInstance)
             {
-                Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.onValueChanged -= OnAttachmentSelectionChanged;
+                AttachmentManager.Instance.CurrentlySelectedAttachment.onValueChanged -= OnAttachmentSelectionChanged;
             }
         }
 
@@ -121,8 +121,8 @@ namespace TransformTool
                 return;
             }
 
-            bool shouldBeVisible = Singleton<AttachmentManager>.HasInstance &&
-                                  Singleton<AttachmentManager>.Instance.CurrentlySelectedAttachment.value == _parentAttachment;
+            bool shouldBeVisible = AttachmentManager.HasInstance &&
+                                  AttachmentManager.Instance.CurrentlySelectedAttachment.value == _parentAttachment;
 
             // Deactivating here triggers OnDisable, which unsubscribes from selection changes.
             gameObject.SetActive(shouldBeVisible);
