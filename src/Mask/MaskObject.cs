@@ -39,7 +39,7 @@ namespace Mask
 
             if (eyeSprites.Count > 0)
             {
-                eyesImage.sprite = eyeSprites[UnityEngine.Random.Range(0, eyeSprites.Count)]; ;
+                eyesImage.sprite = eyeSprites[UnityEngine.Random.Range(0, eyeSprites.Count)];
             }
 
             if (mouthSprites.Count > 0)

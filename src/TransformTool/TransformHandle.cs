@@ -117,7 +117,7 @@ namespace TransformTool
                 }
                 else
                 {
-                    attachmentScreenPos = (Vector2)attachmentWorldPos;
+                    attachmentScreenPos = attachmentWorldPos;
                 }
                 
                 Vector2 previousVector = lastPointerPosition - attachmentScreenPos;

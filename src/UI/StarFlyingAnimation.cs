@@ -72,9 +72,8 @@ namespace UI
             
             for (var i = 0; i < startPositions.Count; i++)
             {
-                var index = i;
-                Debug.Log($"[StarFlying] Star {index} starting from position {startPositions[index]}");
-                animations.Add(AnimateSingleStarAsync(startPositions[index], counterPosition, index));
+                Debug.Log($"[StarFlying] Star {i} starting from position {startPositions[i]}");
+                animations.Add(AnimateSingleStarAsync(startPositions[i], counterPosition, i));
             }
             
             await UniTask.WhenAll(animations);
