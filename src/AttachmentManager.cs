@@ -16,7 +16,7 @@ public class AttachmentManager : Singleton<AttachmentManager>
     public Observable<AttachmentObject> CurrentlySelectedAttachment = new Observable<AttachmentObject>(null);
     public Observable<MaskObject> CurrentMask = new Observable<MaskObject>(null);
 
-    // Grade system: Each point = 1 grade level
+    // Grade system: Each 10 points = 1 grade level
     public const int PointsPerGrade = 10;
     public const int NumberOfGrades = 6; // 0-5 grades per stat
 
@@ -79,7 +79,7 @@ public class AttachmentManager : Singleton<AttachmentManager>
         int avgGrade = Mathf.Clamp(difficultyPoints / 20, 0, 4); // 0-4 as average
         // The lower clamp bound keeps maxGrade above avgGrade, so each stat has at least two
         // possible grades. Example: 45 points gives avg 2, max 4; 5 points gives avg 0, max 1.
-        int maxGrade = Mathf.Clamp(difficultyPoints / 10, avgGrade + 1, NumberOfGrades - 1); // 1-5
+        int maxGrade = Mathf.Clamp(difficultyPoints / PointsPerGrade, avgGrade + 1, NumberOfGrades - 1); // 1-5
         
         // Distribute grades avgGrade-maxGrade among three stats
         int eleganceGrade = Random.Range(avgGrade, maxGrade + 1);

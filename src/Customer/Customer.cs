@@ -74,7 +74,7 @@ namespace Customer
             // Divides by ten and rounds to the nearest whole number, e.g. 27 gives 2.7, which
             // rounds to 3 and lands in the mid grade. Mathf.RoundToInt rounds halves to even, so
             // 25 gives 2 (low) while 35 gives 4 (mid).
-            int gradeLevel = Mathf.RoundToInt(maxRequirement / 10f);
+            int gradeLevel = Mathf.RoundToInt(maxRequirement / AttachmentManager.PointsPerGrade);
 
             // Determine grade (0-2) based on requirement value
             int grade = gradeLevel <= 2 ? 0 : (gradeLevel <= 4 ? 1 : 2);

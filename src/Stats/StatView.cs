@@ -84,7 +84,7 @@ namespace Stats
 
             // Get grade from value: every 10 points = 1 rank
             // 0-9 = E, 10-19 = D, 20-29 = C, 30-39 = B, 40-49 = A, 50+ = S
-            int rank = intPoints / 10;
+            int rank = intPoints / AttachmentManager.PointsPerGrade;
             rank = Mathf.Clamp(rank, 0, 5);
 
             if (rank == 5)
